@@ -1,4 +1,5 @@
 using EasySoft.Services.Loggers;
+using EasySoft.Services.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
