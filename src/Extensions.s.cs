@@ -29,8 +29,12 @@ namespace LibRro
                     return "підтвердження";
                 case DocumentState.ServiceCheckOpened:
                     return "відкрито нефіскальний чек";
+                case DocumentState.DiscountMade:
+                    return "надано знижку";
                 case DocumentState.CollectionOpened:
                     return "відкритий чек внесення/вилучення";
+                case DocumentState.CancellationMode:
+                    return "режим скасування";
                 default:
                     return "невідомо";
             }

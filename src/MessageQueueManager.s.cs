@@ -143,87 +143,91 @@ namespace LibRro
         /// </summary>
         private void StateBytesCheck(RroDetails rroDetails)
         {
-            // Each if/else chain adds at most one message per group. The four tape conditions
-            // share one chain, so a tape-ended change hides a tape-ending change in the same call.
+            // Each if/else chain adds at most one message per flag: Info when it is on and was off,
+            // Void when it is off and was on, and on the first call the flag as it is.
             List<Tuple<string, EventType>> msgs = new List<Tuple<string,EventType>>();
 
             // [1] Если стрічка закінчилася.
             // [2] Если стрічка наближається до кінця.
             if (lastDetails == null) lastDetails = rroDetails;
 
-            if ((rroDetails.CheckTapeEnded || isFirstRun) && !lastDetails.CheckTapeEnded)
+            if (rroDetails.CheckTapeEnded && (!lastDetails.CheckTapeEnded || isFirstRun))
                 msgs.Add(new Tuple<string,EventType>(RroEventMessages.CheckTapeEnded, EventType.Info));
-            else if ((!rroDetails.CheckTapeEnded || isFirstRun) && lastDetails.CheckTapeEnded)
+            else if (!rroDetails.CheckTapeEnded && (lastDetails.CheckTapeEnded || isFirstRun))
                 msgs.Add( new Tuple<string, EventType>( RroEventMessages.CheckTapeEnded ,EventType.Void));
-            else if ((rroDetails.CheckTapeEnds || isFirstRun) && !lastDetails.CheckTapeEnds)
+
+            if (rroDetails.CheckTapeEnds && (!lastDetails.CheckTapeEnds || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.CheckTapeEnds, EventType.Info));
-            else if ((!rroDetails.CheckTapeEnds || isFirstRun) && lastDetails.CheckTapeEnds)
+            else if (!rroDetails.CheckTapeEnds && (lastDetails.CheckTapeEnds || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.CheckTapeEnds, EventType.Void));
 
-            if ((rroDetails.DisplayNotConnected || isFirstRun) && !lastDetails.DisplayNotConnected)
+            if (rroDetails.DisplayNotConnected && (!lastDetails.DisplayNotConnected || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.DisplayNotConnected, EventType.Info));
-            else if ((!rroDetails.DisplayNotConnected || isFirstRun) && lastDetails.DisplayNotConnected)
+            else if (!rroDetails.DisplayNotConnected && (lastDetails.DisplayNotConnected || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.DisplayNotConnected, EventType.Void));
 
 
             // [1] обнаружена ошибка фискальной памяти.
-            if ((rroDetails.FiscalMemoryError || isFirstRun) && !lastDetails.FiscalMemoryError)
+            if (rroDetails.FiscalMemoryError && (!lastDetails.FiscalMemoryError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.FiscalMemoryError, EventType.Info));
-            else if ((!rroDetails.FiscalMemoryError || isFirstRun) && lastDetails.FiscalMemoryError)
+            else if (!rroDetails.FiscalMemoryError && (lastDetails.FiscalMemoryError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.FiscalMemoryError, EventType.Void));
 
 
-            if ((rroDetails.FiscalMemoryFull || isFirstRun) && !lastDetails.FiscalMemoryFull)
+            if (rroDetails.FiscalMemoryFull && (!lastDetails.FiscalMemoryFull || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.FiscalMemoryFull, EventType.Info));
-            else if ((!rroDetails.FiscalMemoryFull || isFirstRun) && lastDetails.FiscalMemoryFull)
+            else if (!rroDetails.FiscalMemoryFull && (lastDetails.FiscalMemoryFull || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.FiscalMemoryFull, EventType.Void));
 
-            if ((rroDetails.MemoryCardError || isFirstRun) && !lastDetails.MemoryCardError)
+            if (rroDetails.MemoryCardError && (!lastDetails.MemoryCardError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.MemoryCardError, EventType.Info));
-            else if ((!rroDetails.MemoryCardError || isFirstRun) && lastDetails.MemoryCardError)
+            else if (!rroDetails.MemoryCardError && (lastDetails.MemoryCardError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.MemoryCardError, EventType.Void));
 
 
-            if ((rroDetails.OfflineMode || isFirstRun) && !lastDetails.OfflineMode)
+            if (rroDetails.OfflineMode && (!lastDetails.OfflineMode || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.OfflineMode, EventType.Info));
-            else if ((!rroDetails.OfflineMode || isFirstRun) && lastDetails.OfflineMode)
+            else if (!rroDetails.OfflineMode && (lastDetails.OfflineMode || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.OfflineMode, EventType.Void));
 
 
-            if ((rroDetails.PrinterCoverIsOpen || isFirstRun) && !lastDetails.PrinterCoverIsOpen)
+            if (rroDetails.PrinterCoverIsOpen && (!lastDetails.PrinterCoverIsOpen || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.PrinterCoverIsOpen, EventType.Info));
-            else if ((!rroDetails.PrinterCoverIsOpen || isFirstRun) && lastDetails.PrinterCoverIsOpen)
+            else if (!rroDetails.PrinterCoverIsOpen && (lastDetails.PrinterCoverIsOpen || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.PrinterCoverIsOpen, EventType.Void));
 
 
             // [1] обнаружен отказ модуля безопасности.
-            if ((rroDetails.SecurityModuleError || isFirstRun) && !lastDetails.SecurityModuleError)
+            if (rroDetails.SecurityModuleError && (!lastDetails.SecurityModuleError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.SecurityModuleError, EventType.Info));
-            else if ((!rroDetails.SecurityModuleError || isFirstRun) && lastDetails.SecurityModuleError)
+            else if (!rroDetails.SecurityModuleError && (lastDetails.SecurityModuleError || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.SecurityModuleError, EventType.Void));
 
 
-            if ((rroDetails.ServiceModeEnabled || isFirstRun) && !lastDetails.ServiceModeEnabled)
+            if (rroDetails.ServiceModeEnabled && (!lastDetails.ServiceModeEnabled || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.ServiceModeEnabled, EventType.Info));
-            else if ((!rroDetails.ServiceModeEnabled || isFirstRun) && lastDetails.ServiceModeEnabled)
+            else if (!rroDetails.ServiceModeEnabled && (lastDetails.ServiceModeEnabled || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.ServiceModeEnabled, EventType.Void));
 
 
-            if ((rroDetails.SoftwareVersionNotActivated || isFirstRun) && !lastDetails.SoftwareVersionNotActivated)
+            if (rroDetails.SoftwareVersionNotActivated && (!lastDetails.SoftwareVersionNotActivated || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.SoftwareVersionNotActivated, EventType.Info));
-            else if ((!rroDetails.SoftwareVersionNotActivated || isFirstRun) && lastDetails.SoftwareVersionNotActivated)
+            else if (!rroDetails.SoftwareVersionNotActivated && (lastDetails.SoftwareVersionNotActivated || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.SoftwareVersionNotActivated, EventType.Void));
 
 
-            if ((rroDetails.RebootRequired || isFirstRun) && !lastDetails.RebootRequired)
+            if (rroDetails.RebootRequired && (!lastDetails.RebootRequired || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.RebootRequired, EventType.Info));
-            else if ((!rroDetails.RebootRequired || isFirstRun) && lastDetails.RebootRequired)
+            else if (!rroDetails.RebootRequired && (lastDetails.RebootRequired || isFirstRun))
                 msgs.Add(new Tuple<string, EventType>(RroEventMessages.RebootRequired, EventType.Void));
 
             // The stored state must be updated after every comparison, or the next call would
             // compare against stale flags.
             lastDetails = rroDetails;
             isFirstRun = false;
+
+            if (msgs.Count > 0)
+                CheckTapeEnds?.Invoke(msgs);
 
         }
 

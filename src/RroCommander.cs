@@ -21,10 +21,9 @@ namespace LibRro
         /// </summary>
         RequestCommand _request = new RequestCommand();
         /// <summary>
-        /// _pwd goes with every request. _operPwd is only stored by SetOperatorPassword.
+        /// _pwd goes with every request. SetOperatorPassword sets it.
         /// </summary>
         string _pwd = "000000";
-        string _operPwd = "000000";
         /// <summary>
         /// While this is positive, GetDateTime answers with the PC clock instead of asking the
         /// device. Printing, receipt and report commands reset it to 3 or 10.
@@ -85,7 +84,7 @@ namespace LibRro
                 Logger.FileWrite("RroCommander::SetOperatorPassword Wrong password");
                 throw new Exception("Wrong password");
             }
-            _operPwd = Password;
+            _pwd = Password;
         }
         /// <summary>
         /// Даты и время
@@ -190,7 +189,7 @@ namespace LibRro
             waitTimes = 3;
             mean.Clear();
             // If opening fails, an open document is closed and the method is called again with the
-            // same lines.
+            // same lines, which prints them.
             try
             {
                 _request.SetPassword(_pwd);
@@ -205,6 +204,7 @@ namespace LibRro
                 _request.SetData(";");
                 _device.Send(_request);
                 PrintNewText(Text);
+                return;
             }
             System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
             for (int i = 0; i < Text.Length; i++)
@@ -257,6 +257,7 @@ namespace LibRro
                 _request.SetData(";");
                 _device.Send(_request);
                 PrintLines(text);
+                return;
             }
             foreach (var line in text)
             {

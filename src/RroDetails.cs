@@ -44,6 +44,7 @@ namespace LibRro
             SoftwareVersionNotActivated = rroState.GetState(3, 5);
             OfflineMode = rroState.GetState(3, 2);
             MemoryCardError = rroState.GetState(3, 1);
+            SecurityModuleError = rroState.GetState(3, 0);
 
             FiscalMemoryError = rroState.GetState(4, 6);
             RegistrarIsPersonalized = rroState.GetState(4, 5);

@@ -53,6 +53,11 @@ namespace LibRro
         private int tries = 0;
 
         /// <summary>
+        /// Register error of the last reply, thrown by Send once the reply has been analysed.
+        /// </summary>
+        private RroException error = null;
+
+        /// <summary>
         /// Daily exchange logs go under the user's Documents folder.
         /// </summary>
         string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\WinTerminal\Logs\RRO";
@@ -174,7 +179,7 @@ namespace LibRro
                             switch (ErrorCode)
                             {
                                 // Error 0x020A on command 0x30 (GetOperator) ends the wait without
-                                // throwing.
+                                // an error; on other commands it is an error like any other.
                                 case 0x020A:
                                     {
                                         if (request.Command == 0x30)
@@ -182,15 +187,16 @@ namespace LibRro
                                             Waiting = false;
                                             return;
                                         }
-                                        break;
+                                        goto default;
                                     }
                                 default:
                                     {
                                         Logger.FileWrite($"RroDevice::Send Wrong error code: {ErrorCode:x4}");
-                                        // Waiting is cleared before the throw, so Send stops
-                                        // waiting.
+                                        // The error is kept before Waiting is cleared, so Send
+                                        // finds it when it stops waiting and throws it.
+                                        error = new RroException(ErrorCode);
                                         Waiting = false;
-                                        throw new RroException(ErrorCode);
+                                        return;
                                     }
                             }
                         }
@@ -236,6 +242,7 @@ namespace LibRro
                 byte[] data = request.BuildBuffer();
                 string str = BitConverter.ToString(data);
                 LogData(str, true);
+                error = null;
                 Waiting = true;
                 // Write may reopen a closed port. Each attempt uses one of these tries, which
                 // allows up to 9 reopen attempts.
@@ -253,9 +260,12 @@ namespace LibRro
                         break;
                     }
                 }
-                // Every request is passed to the manager with its response and the current status.
+                // Every request is passed to the manager with its response and the current status,
+                // then a register error of the reply is thrown to the caller.
                 RroDetails details = new RroDetails(status);
                 manager.AnalyzeCommand(request, response, details);
+                if (error != null)
+                    throw error;
                 return response;
             }
         }
