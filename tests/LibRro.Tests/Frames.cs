@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 
 namespace LibRro.Tests
 {
@@ -10,8 +11,17 @@ namespace LibRro.Tests
     /// </summary>
     static class Frames
     {
+        /// <summary>
+        /// Code page 1251 as a caller registers it, and pool threads to spare: the tests run on
+        /// pool threads, and RroDevice.Send waits on its caller's thread for the port's
+        /// DataReceived event, which the pool raises.
+        /// </summary>
         [ModuleInitializer]
-        internal static void RegisterCodePages() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        internal static void Setup()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            ThreadPool.SetMinThreads(16, 16);
+        }
 
         /// <summary>
         /// 01 LEN SEQ CMD E1..E4 DATA 04 S0..S5 05 C1..C4 03, the status bytes with bit 7 set.
