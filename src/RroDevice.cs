@@ -53,9 +53,10 @@ namespace LibRro
         private int tries = 0;
 
         /// <summary>
-        /// Register error of the last reply, thrown by Send once the reply has been analysed.
+        /// Register error of the last reply, thrown by Send once the reply has been analysed, or
+        /// the failure to receive it (a NAK, a frame that cannot be read), thrown in its place.
         /// </summary>
-        private RroException error = null;
+        private Exception error = null;
 
         /// <summary>
         /// Daily exchange logs go under the user's Documents folder.
@@ -220,8 +221,10 @@ namespace LibRro
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                error = ex;
+                Waiting = false;
             }
 
         }
@@ -233,16 +236,17 @@ namespace LibRro
         /// <returns>объект ответа</returns>
         public ResponseCommand Send(RequestCommand request, int readTimeout = 200)
         {
-            // The port is opened on first use, outside the lock.
-            SerialConnect();
             lock (locker)
             {
+                // The port is opened on first use.
+                SerialConnect();
                 this.request = request;
                 //массив байт для записи в serialPort
                 byte[] data = request.BuildBuffer();
                 string str = BitConverter.ToString(data);
                 LogData(str, true);
                 error = null;
+                response = null;
                 Waiting = true;
                 // Write may reopen a closed port. Each attempt uses one of these tries, which
                 // allows up to 9 reopen attempts.
@@ -250,8 +254,7 @@ namespace LibRro
                 Write(data);
                 DateTime sended = DateTime.Now;
                 // Yields in a loop until the receive handler clears Waiting or readTimeout ms pass
-                // (10000 ticks per ms, 200 ms by default). On timeout, the response and status of
-                // the last received frame are returned.
+                // (10000 ticks per ms, 200 ms by default).
                 while (Waiting)
                 {
                     Thread.Sleep(0);
@@ -260,8 +263,14 @@ namespace LibRro
                         break;
                     }
                 }
-                // Every request is passed to the manager with its response and the current status,
-                // then a register error of the reply is thrown to the caller.
+                // Without a reply frame, the failure to receive it or the timeout is thrown.
+                if (response == null)
+                {
+                    Logger.FileWrite("RroDevice::Send Відповідь не отримано");
+                    throw error ?? new TimeoutException("Пристрій не відповів.");
+                }
+                // Every answered request is passed to the manager with its response and the current
+                // status, then a register error of the reply is thrown to the caller.
                 RroDetails details = new RroDetails(status);
                 manager.AnalyzeCommand(request, response, details);
                 if (error != null)

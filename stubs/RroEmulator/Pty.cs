@@ -8,7 +8,7 @@ namespace RroEmulator
     /// <summary>
     /// The master side of a pseudo-terminal, its slave linked at a path of the caller's.
     /// </summary>
-    sealed class Pty : IDisposable
+    public sealed class Pty : IDisposable
     {
         const int O_RDWR = 0x2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800, EAGAIN = 11;
 
