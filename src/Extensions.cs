@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using static LibRro.Enumerations;
 
 namespace LibRro
 {
