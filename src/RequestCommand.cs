@@ -34,9 +34,9 @@ namespace LibRro
         public byte[] Data { get; set; } = new byte[0];
         public byte Command { get; set; }
         /// <summary>
-        /// Parsed as the decimal number 31, so the first frame carries 32.
+        /// Starts at 31, so the first frame carries 32.
         /// </summary>
-        private byte Seq = Convert.ToByte("31");
+        private byte Seq = 31;
         private byte[] Password { get; set; }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace LibRro
 
             for (int index = 1; index < buffer.Count; ++index)
             {
-                result = (ushort)(result + ((uint)buffer[index]));
+                result = (ushort)(result + buffer[index]);
             }
 
             byte[] resBytes = new byte[4];
@@ -107,8 +107,8 @@ namespace LibRro
             buffer.Add(Length);
             buffer.Add(GetSequence());
             buffer.Add(Command);
-            buffer.AddRange(Password.ToList());
-            buffer.AddRange(Data.ToList());
+            buffer.AddRange(Password);
+            buffer.AddRange(Data);
             buffer.Add(Enq);
             buffer.AddRange(CalcCrc(buffer));
             buffer.Add(Etx);

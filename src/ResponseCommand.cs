@@ -31,7 +31,7 @@ namespace LibRro
             // zero-padded to it, which removes trailing bytes.
             Length = Buffer[1] + 6 - 32;
 
-            if (Length != Buffer.Length) Array.Resize(ref Buffer, (int)Length);
+            if (Length != Buffer.Length) Array.Resize(ref Buffer, Length);
 
             if (Buffer[0] != 0x01)
             {
@@ -49,18 +49,16 @@ namespace LibRro
 
             // Error code at offsets 4–7 and data from offset 8. The data takes length minus 32
             // minus 15 bytes, and one separator byte precedes the 6 state bytes.
-            int ErrorLength = Buffer[1] - 32;
-
-            int StateLength = ErrorLength - 15;
+            int DataLength = Buffer[1] - 32 - 15;
 
             _ErrorCode = RroConverter.FromError(Buffer, 4);
             Array.Copy(Buffer, 4, _ErrorCodeRaw, 0, 4);
 
-            _Data = new byte[StateLength];
-            Array.Copy(Buffer, 8, _Data, 0, StateLength);
+            _Data = new byte[DataLength];
+            Array.Copy(Buffer, 8, _Data, 0, DataLength);
 
             byte[] StateBuffer = new byte[6];
-            Array.Copy(Buffer, 8 + StateLength + 1, StateBuffer, 0, StateBuffer.Length);
+            Array.Copy(Buffer, 8 + DataLength + 1, StateBuffer, 0, StateBuffer.Length);
 
             _State = new RroState(StateBuffer);
         }
