@@ -143,14 +143,10 @@ namespace LibRro
                 var read = s.Read(bufrcv, 0, 2048);
                 byte[] dataReceived = new byte[read];
                 Array.Copy(bufrcv, dataReceived, read);
-                int count = 0;
-                var databytes = dataReceived;
-                count = databytes.Length;
+                int count = dataReceived.Length;
                 if (count == 0)
                     return;
-                byte[] data = new byte[count];
-                Array.Copy(databytes, data, count);
-                bytes.AddRange(data);
+                bytes.AddRange(dataReceived);
                 // 0x16 and 0x15 bytes are removed wherever they appear. totalRead is reduced by
                 // their count, so it stays equal to bytes.Count.
                 int removed = bytes.RemoveAll(i => i == 0x16);
@@ -183,7 +179,7 @@ namespace LibRro
                                 // an error; on other commands it is an error like any other.
                                 case 0x020A:
                                     {
-                                        if (request.Command == 0x30)
+                                        if (request.Command == RroCommands.GetOperator)
                                         {
                                             Waiting = false;
                                             return;
@@ -209,12 +205,12 @@ namespace LibRro
                 {
                     // A chunk that starts with 0x16 and does not end a frame only pauses the
                     // handler. Send keeps waiting.
-                    if (databytes[0] == 0x16)
+                    if (dataReceived[0] == 0x16)
                     {
                         Thread.Sleep(50);
                         return;
                     }
-                    else if (databytes[0] == 0x15)
+                    else if (dataReceived[0] == 0x15)
                     {
                         Logger.FileWrite("RroDevice::Send Отримана відповідь: не вірний тип запиту (код 0х15)");
                         throw new Exception("Отримана відповідь: не вірний тип запиту (код 0х15)");
@@ -254,11 +250,11 @@ namespace LibRro
                 Write(data);
                 DateTime sended = DateTime.Now;
                 // Yields in a loop until the receive handler clears Waiting or readTimeout ms pass
-                // (10000 ticks per ms, 200 ms by default).
+                // (200 ms by default).
                 while (Waiting)
                 {
                     Thread.Sleep(0);
-                    if (DateTime.Now.Ticks - 10000 * readTimeout > sended.Ticks)
+                    if (DateTime.Now.Ticks - TimeSpan.TicksPerMillisecond * readTimeout > sended.Ticks)
                     {
                         break;
                     }
