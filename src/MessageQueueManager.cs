@@ -34,9 +34,7 @@ namespace LibRro
         {
             LogCommand(request, response, rroDetails);
 
-            var result = Analyze(request, response, rroDetails);
-
-            return result;
+            return Analyze(request, response, rroDetails);
         }
 
         public void RepeatCommand(RequestCommand request)

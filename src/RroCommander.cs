@@ -104,8 +104,7 @@ namespace LibRro
             var response = _device.Send(_request).GetData();
             // The reply must match ';ddMMyy;HHmm;' exactly, so seconds are always zero. Any other
             // shape throws FormatException.
-            var dt = DateTime.ParseExact(response, ";ddMMyy;HHmm;", CultureInfo.InvariantCulture);
-            return dt;
+            return DateTime.ParseExact(response, ";ddMMyy;HHmm;", CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Вывод информации на дисплей РРО
@@ -566,10 +565,9 @@ namespace LibRro
 
         public void Cut()
         {
-            string txt = "";
             _request.SetPassword(_pwd);
             _request.Command = RroCommands.Cut;
-            _request.SetData(txt);
+            _request.SetData("");
             _device.Send(_request);
         }
 
@@ -580,7 +578,6 @@ namespace LibRro
             string textStart = string.Format("{0};{1:000000000};", billType, billNumber);
             _request.SetPassword(_pwd);
             _request.Command = RroCommands.GetBillContent;
-            List<string> lines = new List<string>();
             bool end = false;
             int offset = 0;
             string Content = string.Empty;

@@ -36,10 +36,9 @@ namespace LibRro
             // S0 becomes the least significant bit. With S0 and S1 set and S2, S3 clear, the value
             // is 0b0011 (PaymentStage), equal to GetСheckState().
             BitArray stat = new BitArray(new bool[] { S0, S1, S2, S3, false, false, false, false });
-            byte dos = ConvertToByte(stat);
             // Nibbles 8 and 10 to 15 have no named member. The cast still succeeds and yields an
             // unnamed value instead of an exception.
-            DocumentState = (DocumentState)dos;
+            DocumentState = (DocumentState)ConvertToByte(stat);
 
             SoftwareVersionNotActivated = rroState.GetState(3, 5);
             OfflineMode = rroState.GetState(3, 2);
